@@ -46,7 +46,8 @@ namespace BillQuickCE2009
         public static object CreateNewKey(ref int lSection, ref string sNewKeyName)
         {
             int[] hkey = { 0 };
-            string[] temp = { null };
+            // No class: an empty string, since Mono cannot marshal a null VBByRefStr.
+            string[] temp = { "" };
             int[] dwDisp = { 0 };
             // Opens the key, creating it when absent, under the given hive. Existing keys and
             // values are left in place.

@@ -13,6 +13,17 @@ namespace BillQuickCE2009
             InitializeComponent();
         }
 
+        /// <summary>
+        /// The splash runs with no message loop, and Mono's Refresh repaints only the form itself,
+        /// so its controls are repainted here too.
+        /// </summary>
+        public override void Refresh()
+        {
+            base.Refresh();
+            foreach (Control control in Controls)
+                control.Update();
+        }
+
         internal Label lblStatus;
         internal ProgressBar pbLoad;
 

@@ -13,6 +13,7 @@
 #define STORE "coredll.reg"
 #define ERROR_FILE_NOT_FOUND 2
 #define ERROR_INVALID_HANDLE 6
+#define ERROR_NOT_ENOUGH_MEMORY 8
 #define ERROR_MORE_DATA 234
 #define MAX_ENTRIES 512
 #define MAX_HANDLES 64
@@ -22,34 +23,35 @@ static Entry reg[MAX_ENTRIES];
 static int count;
 static char handles[MAX_HANDLES][512]; /* handle i + 1 names the key it opened */
 
+static Entry *add(const char *key, const char *name, int type, const char *data)
+{
+    Entry *e = count < MAX_ENTRIES ? &reg[count++] : NULL;
+    if (e) {
+        snprintf(e->key, sizeof e->key, "%s", key);
+        snprintf(e->name, sizeof e->name, "%s", name);
+        e->type = type;
+        snprintf(e->data, sizeof e->data, "%s", data);
+    }
+    return e;
+}
+
 static void load(void)
 {
-    char line[2048];
+    char line[2048], *name, *type, *data;
     FILE *f = fopen(STORE, "r");
     count = 0;
     if (!f) {
-        memset(&reg[0], 0, sizeof reg[0]);
-        strcpy(reg[0].key, "HKLM\\Security\\Policies\\Policies");
-        count = 1;
+        add("HKLM\\Security\\Policies\\Policies", "", 0, "");
         return;
     }
-    while (count < MAX_ENTRIES && fgets(line, sizeof line, f)) {
-        Entry *e = &reg[count];
-        char *name, *type, *data;
+    while (fgets(line, sizeof line, f)) {
         line[strcspn(line, "\r\n")] = 0;
-        if (!*line) continue;
-        memset(e, 0, sizeof *e);
-        if ((name = strchr(line, '\t'))) {
-            *name++ = 0;
-            if (!(type = strchr(name, '\t')) || !(data = strchr(type + 1, '\t'))) continue;
-            *type++ = 0;
-            *data++ = 0;
-            snprintf(e->name, sizeof e->name, "%s", name);
-            e->type = atoi(type);
-            snprintf(e->data, sizeof e->data, "%s", data);
+        if (!(name = strchr(line, '\t'))) {
+            if (*line) add(line, "", 0, "");
+        } else if ((type = strchr(name + 1, '\t')) && (data = strchr(type + 1, '\t'))) {
+            *name++ = *type++ = *data++ = 0;
+            add(line, name, atoi(type), data);
         }
-        snprintf(e->key, sizeof e->key, "%s", line);
-        count++;
     }
     fclose(f);
 }
@@ -121,9 +123,8 @@ int RegCreateKeyExW(int hkey, const char *lpSubKey, int Reserved, const char *lp
     load();
     if (!path_of(hkey, lpSubKey, path)) return ERROR_INVALID_HANDLE;
     *lpdwDisposition = 2; /* REG_OPENED_EXISTING_KEY */
-    if (!key_exists(path) && count < MAX_ENTRIES) {
-        memset(&reg[count], 0, sizeof reg[count]);
-        strcpy(reg[count++].key, path);
+    if (!key_exists(path)) {
+        if (!add(path, "", 0, "")) return ERROR_NOT_ENOUGH_MEMORY;
         save();
         *lpdwDisposition = 1; /* REG_CREATED_NEW_KEY */
     }
@@ -165,13 +166,7 @@ int RegSetValueExW(int hkey, const char *lpValueName, int Reserved, int dwType, 
     Entry *e;
     if (!path_of(hkey, NULL, path)) return ERROR_INVALID_HANDLE;
     if (!lpValueName) lpValueName = "";
-    if (!(e = find_value(path, lpValueName))) {
-        if (count == MAX_ENTRIES) return ERROR_MORE_DATA;
-        e = &reg[count++];
-        memset(e, 0, sizeof *e);
-        snprintf(e->key, sizeof e->key, "%s", path);
-        snprintf(e->name, sizeof e->name, "%s", lpValueName);
-    }
+    if (!(e = find_value(path, lpValueName)) && !(e = add(path, lpValueName, dwType, ""))) return ERROR_NOT_ENOUGH_MEMORY;
     e->type = dwType;
     if (dwType == 4) snprintf(e->data, sizeof e->data, "%d", *(const int *)lpData);
     else snprintf(e->data, sizeof e->data, "%s", (const char *)lpData);

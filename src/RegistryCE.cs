@@ -147,7 +147,7 @@ namespace BillQuickCE2009
                     Result = -1;
                     break;
             }
-            return 0;
+            return Result;
         }
         /// <summary>
         /// The key must already exist, because it is only opened here and not created.

@@ -36,6 +36,7 @@ namespace BillQuickCE2009
 
             bool blnNewDB = false;
 
+            frmSplash f1 = null;
 
             try
             {
@@ -44,7 +45,7 @@ namespace BillQuickCE2009
                 // connection would look at different files.
                 if (!(System.IO.File.Exists(@"\My Documents\BQCEDB10.sdf")))
                 {
-                    frmSplash f1 = new frmSplash();
+                    f1 = new frmSplash();
                     f1.Refresh();
                     f1.Show();
 
@@ -115,6 +116,11 @@ namespace BillQuickCE2009
             catch (Exception Ex)
             {
                 Interaction.MsgBox(Ex.Message.ToString(), MsgBoxStyle.OkOnly, null);
+            }
+            finally
+            {
+                // Set to null once closed above, so this only closes a splash left by an error.
+                if (f1 != null) f1.Close();
             }
 
             // Reached only after an exception, so errors are reported to callers the same way as

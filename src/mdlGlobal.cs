@@ -50,6 +50,7 @@ namespace BillQuickCE2009
             }
             finally
             {
+                cmd.Dispose();
                 cmd = null;
             }
             return functionReturnValue;
@@ -59,18 +60,22 @@ namespace BillQuickCE2009
         public static DataSet gf_GetDataSet(string strSQL, string tblName)
         {
             DataSet functionReturnValue = null;
+            SqlCeDataAdapter adapter = null;
             try
             {
                 mdlMain.gf_OpenConnectionCE(true);
-                var adapter = new SqlCeDataAdapter(strSQL, mdlDatabase.cnGlobal); 
+                adapter = new SqlCeDataAdapter(strSQL, mdlDatabase.cnGlobal); 
                 var ds = new DataSet(); 
                 adapter.Fill(ds, tblName);
-                adapter.Dispose();
                 functionReturnValue = ds;
             }
             catch (Exception Ex)
             {
                 MessageBox.Show(Ex.Message, "BillQuick CE");
+            }
+            finally
+            {
+                if (adapter != null) adapter.Dispose();
             }
             return functionReturnValue;
 

@@ -358,17 +358,17 @@ namespace BillQuickCE2009
         }
 
         /// <summary>
-        /// On OS major version 5 or later, forces two policy values under HKLM
-        /// Security\Policies\Policies. Value 00001001 is set to 1 and value 00001005 is set to 40.
-        /// Any change only takes effect after a device reset. On earlier versions the method does
-        /// nothing.
+        /// On OS major version 5 or later, checks two policy values under HKLM
+        /// Security\Policies\Policies. Where value 00001001 is not 1 or value 00001005 is not 40,
+        /// the user is asked; only on Yes are they set and the device reset, since a change only
+        /// takes effect after a reset. On earlier versions the method does nothing.
         /// </summary>
         public static void EnableRAPIOnMobile5()
         {
             //this function searches the registry on windows mobile 5 or later devices
             //to identify whether RAPI Server is enabled
-            //if RAPI is not enabled, it is enabled by editing the registry
-            //the user is then prompted to reboot the device
+            //if RAPI is not enabled, the user is asked whether to enable it
+            //on Yes, it is enabled by editing the registry and the device is reset
 
             System.OperatingSystem os;
             //operating system info
@@ -397,9 +397,6 @@ namespace BillQuickCE2009
                     // Disabled=2
                     if (RegistryCE.gf_GetfromRegHKLM(ref regKeyName, ref regItemName, 4, ref RAPIvalue) != "1")
                     {
-                        string s2 = "1";
-                        RegistryCE.gp_WritetoRegHKLM(ref regKeyName, ref regItemName, ref s2, 4);
-                       
                         blnFlag = true;
                     }
 
@@ -408,23 +405,26 @@ namespace BillQuickCE2009
                     string TransAuth = "16";
                     if (RegistryCE.gf_GetfromRegHKLM(ref regKeyName, ref regItemName, 4, ref TransAuth) != "40")
                     {
-                        string s3 = "40";
-                        RegistryCE.gp_WritetoRegHKLM(ref regKeyName, ref regItemName, ref s3, 4);
-                        
                         blnFlag = true;
                     }
 
 
 
-                    // Only prompts when something was written. No is the default button, so a
-                    // reset needs an explicit Yes.
+                    // Only prompts when a value differs, and writes nothing until the user says
+                    // Yes. No is the default button, so a change and a reset need an explicit Yes.
                     if (blnFlag == true)
                     {
-                        DialogResult Result = MessageBox.Show("You need to reset your device to take the setting into effect?", "BillQuick CE", MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button2);
+                        DialogResult Result = MessageBox.Show("Allow a desktop computer to connect to this device (RAPI)? This changes the device's security policy, and you need to reset your device to take the setting into effect.", "BillQuick CE", MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button2);
 
-                        //force user to reset device
+                        //change the policy only with the user's consent, then reset the device
                         if (Result == DialogResult.Yes)
                         {
+                            regItemName = "00001001";
+                            string s2 = "1";
+                            RegistryCE.gp_WritetoRegHKLM(ref regKeyName, ref regItemName, ref s2, 4);
+                            regItemName = "00001005";
+                            string s3 = "40";
+                            RegistryCE.gp_WritetoRegHKLM(ref regKeyName, ref regItemName, ref s3, 4);
                             RegistryCE.ResetPocketPC();
                         }
 

@@ -49,8 +49,11 @@ namespace BillQuickCE2009.Tests
             Directory.Delete(folder, true);
         }
 
-        /// <summary>Runs the action, closing each window that it shows; returns their titles.</summary>
-        static List<string> CloseWindowsDuring(Action action)
+        /// <summary>
+        /// Runs the action, closing each window that it shows, or answering a question with the
+        /// given button; returns their titles.
+        /// </summary>
+        static List<string> CloseWindowsDuring(Action action, DialogResult answer = DialogResult.None)
         {
             var shown = new List<string>();
             EventHandler close = (s, e) =>
@@ -58,7 +61,8 @@ namespace BillQuickCE2009.Tests
                 foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
                 {
                     shown.Add(form.Text);
-                    form.Close();
+                    if (answer != DialogResult.None && form.Modal) form.DialogResult = answer;
+                    else form.Close();
                 }
             };
             Application.Idle += close;
@@ -92,13 +96,13 @@ namespace BillQuickCE2009.Tests
         }
 
         [Fact]
-        public void RapiStep_OnNewDevice_WritesBothValuesAndAsksForReset()
+        public void RapiStep_OnNewDevice_AsksFirst_WritesBothValuesOnlyOnYes()
         {
+            Assert.Equal(new[] { "BillQuick CE" }, CloseWindowsDuring(mdlMain.EnableRAPIOnMobile5, DialogResult.No));
             Assert.Equal("missing", ReadHKLM("00001001"));
+            Assert.Equal("missing", ReadHKLM("00001005"));
 
-            List<string> shown = CloseWindowsDuring(mdlMain.EnableRAPIOnMobile5);
-
-            Assert.Equal(new[] { "BillQuick CE" }, shown);
+            Assert.Equal(new[] { "BillQuick CE" }, CloseWindowsDuring(mdlMain.EnableRAPIOnMobile5, DialogResult.Yes));
             Assert.Equal("1", ReadHKLM("00001001"));
             Assert.Equal("40", ReadHKLM("00001005"));
         }

@@ -45,18 +45,17 @@ namespace BillQuickCE2009
         public static extern int GetLastError();
         public static object CreateNewKey(ref int lSection, ref string sNewKeyName)
         {
-            int[] hkey = { 0 };
+            int hkey = 0;
             // No class: an empty string, since Mono cannot marshal a null VBByRefStr.
-            string[] temp = { "" };
-            int[] dwDisp = { 0 };
+            string sClass = "";
+            int dwDisp = 0;
             // Opens the key, creating it when absent, under the given hive. Existing keys and
             // values are left in place.
-            RegCreateKeyEx(lSection, ref sNewKeyName, 0, ref temp[0], 0, KEY_ALL_ACCESS, 0, ref hkey[0], ref dwDisp[0]);
-            // The handle is captured before closing, so the returned number is no longer a usable
-            // key handle.
-            object functionReturnValue = hkey[0];
-            RegCloseKey(hkey[0]);
-            return functionReturnValue;
+            RegCreateKeyEx(lSection, ref sNewKeyName, 0, ref sClass, 0, KEY_ALL_ACCESS, 0, ref hkey, ref dwDisp);
+            // The handle is closed before it is returned, so the returned number is no longer a
+            // usable key handle.
+            RegCloseKey(hkey);
+            return hkey;
         }
         public static string gf_GetfromRegHKCU(ref string keybuffer, ref string KeyName, int lType, ref string sDefaultValue)
         {
@@ -65,7 +64,7 @@ namespace BillQuickCE2009
             string Value;
             // A missing value and a value of only blanks are treated the same, so the caller's
             // default is returned in both cases.
-            if ((Strings.Trim(TheKeyvalue) ?? "") == "")
+            if (Strings.Trim(TheKeyvalue) == "")
             {
                 Value = sDefaultValue;
             }
@@ -85,7 +84,7 @@ namespace BillQuickCE2009
             string Value;
             // As in the HKCU reader, a missing value or one of only blanks falls back to the
             // caller's default.
-            if ((Strings.Trim(TheKeyvalue) ?? "") == "")
+            if (Strings.Trim(TheKeyvalue) == "")
             {
                 Value = sDefaultValue;
             }
@@ -98,36 +97,35 @@ namespace BillQuickCE2009
         }
         public static object QueryValue(ref int lSection, ref string sKeyName, ref string sValueName, int lType)
         {
-            int[] hkey = { 0 };
-            int temp = RegOpenKeyEx(lSection, ref sKeyName, 0, KEY_ALL_ACCESS, ref hkey[0]);
+            int hkey = 0;
+            RegOpenKeyEx(lSection, ref sKeyName, 0, KEY_ALL_ACCESS, ref hkey);
             object ReturnvalueEx = null;
             // The value is read through the handle opened above, and the handle is closed after
             // the read whether or not it succeeded.
-            temp = QueryValueEx(hkey[0], sValueName, ref ReturnvalueEx, lType);
-            object Ret_Renamed = ReturnvalueEx;
-            RegCloseKey(hkey[0]);
-            return Ret_Renamed;
+            QueryValueEx(hkey, sValueName, ref ReturnvalueEx, lType);
+            RegCloseKey(hkey);
+            return ReturnvalueEx;
         }
         public static int QueryValueEx(int lhKey, string szValueName, ref object vValue, int lType)
         {
-            int[] cData = { 0 };
-            int[] lValue = { 0 };
+            int cData = 0;
+            int lValue = 0;
             // The first call passes a null data pointer so that only the value type and the size
             // in bytes are returned. The switch below then uses that type, not the one the caller
             // passed.
-            int Result = RegQueryValueEx(lhKey, ref szValueName, 0, ref lType, 0, ref cData[0]);
+            int Result = RegQueryValueEx(lhKey, ref szValueName, 0, ref lType, 0, ref cData);
             switch (lType)
             {
                 case REG_SZ:
-                    // Allocates a buffer of cData[0] characters filled with NULs, which is at
+                    // Allocates a buffer of cData characters filled with NULs, which is at
                     // least as large as the byte count the registry reported.
-                    string[] Value_Renamed = { Strings.StrDup(cData[0], '\0') };
-                    Result = RegQueryValueExString(lhKey, ref szValueName, 0, ref lType, ref Value_Renamed[0], ref cData[0]);
+                    string sValue = Strings.StrDup(cData, '\0');
+                    Result = RegQueryValueExString(lhKey, ref szValueName, 0, ref lType, ref sValue, ref cData);
                     if (Result == NO_ERROR)
                     {
                         // Drops the last character so the terminating NUL is not returned. Callers
                         // such as gf_GetfromRegHKCU still strip any remaining NUL characters.
-                        vValue = Strings.Left(Value_Renamed[0], cData[0] - 1);
+                        vValue = Strings.Left(sValue, cData - 1);
                     }
                     else
                     {
@@ -137,10 +135,10 @@ namespace BillQuickCE2009
                     }
                     break;
                 case REG_DWORD:
-                    Result = RegQueryValueExLong(lhKey, ref szValueName, 0, ref lType, ref lValue[0], ref cData[0]);
+                    Result = RegQueryValueExLong(lhKey, ref szValueName, 0, ref lType, ref lValue, ref cData);
                     if (Result == NO_ERROR)
                     {
-                        vValue = lValue[0];
+                        vValue = lValue;
                     }
                     break;
                 default:
@@ -155,10 +153,10 @@ namespace BillQuickCE2009
         /// </summary>
         public static void SetKeyValue(ref int lSection, ref string sKeyName, ref string sValueName, ref object vValueSetting, ref int lValueType)
         {
-            int[] hkey = { 0 };
-            int temp = RegOpenKeyEx(lSection, ref sKeyName, 0, KEY_ALL_ACCESS, ref hkey[0]);
-            temp = SetValueEx(hkey[0], ref sValueName, ref lValueType, ref vValueSetting);
-            RegCloseKey(hkey[0]);
+            int hkey = 0;
+            RegOpenKeyEx(lSection, ref sKeyName, 0, KEY_ALL_ACCESS, ref hkey);
+            SetValueEx(hkey, ref sValueName, ref lValueType, ref vValueSetting);
+            RegCloseKey(hkey);
         }
         public static int SetValueEx(int hkey, ref string sValueName, ref int lType, ref object vValue)
         {
@@ -166,14 +164,14 @@ namespace BillQuickCE2009
             int Ret = 0;
             switch (lType)
             {
-                case 1:
+                case REG_SZ:
                     // Data is a string.
-                    string szData = (Conversions.ToString(vValue) + (char)0);
+                    string szData = Conversions.ToString(vValue) + '\0';
                     // The length is given in bytes of UTF-16 text, including the appended
                     // terminator. For example, "abc" plus NUL is 4 characters, so 8 bytes.
                     Ret = RegSetValueExString(hkey, ref sValueName, 0, lType, ref szData, Strings.Len(szData) * 2);
                     break;
-                case 4:
+                case REG_DWORD:
                     // Data is a dWord. Make sure it is a Long.
                     lValue = Conversions.ToInteger(vValue);
                     Ret = RegSetValueExLong(hkey, ref sValueName, 0, lType, ref lValue, 4);
@@ -189,15 +187,15 @@ namespace BillQuickCE2009
             // opens keys.
             CreateNewKey(ref Section, ref BufferString);
             Section = HKEY_CURRENT_USER;
-            string cboItems = BufferString;
-            string cboMembers = TheKey;
-            // A value type of 1 is REG_SZ, so this method always writes text.
-            int lValue = 1;
-            object cboItem = TheKeyValue;
-            SetKeyValue(ref Section, ref cboItems, ref cboMembers, ref cboItem, ref lValue);
+            string sKeyName = BufferString;
+            string sValueName = TheKey;
+            // This method always writes text.
+            int lValueType = REG_SZ;
+            object vValueSetting = TheKeyValue;
+            SetKeyValue(ref Section, ref sKeyName, ref sValueName, ref vValueSetting, ref lValueType);
             // The value is passed by reference through SetKeyValue, so it is read back into the
             // caller's string.
-            TheKeyValue = Conversions.ToString(cboItem);
+            TheKeyValue = Conversions.ToString(vValueSetting);
         }
         /// <summary>
         /// Unlike the HKCU writer, this does not create the key, and the caller chooses the value
@@ -207,11 +205,11 @@ namespace BillQuickCE2009
         {
             int Section;
             Section = HKEY_LOCAL_MACHINE;
-            string cboItems = BufferString;
-            string cboMembers = TheKey;
-            object cboItem = TheKeyValue;
-            SetKeyValue(ref Section, ref cboItems, ref cboMembers, ref cboItem, ref IValueType);
-            TheKeyValue = Conversions.ToString(cboItem);
+            string sKeyName = BufferString;
+            string sValueName = TheKey;
+            object vValueSetting = TheKeyValue;
+            SetKeyValue(ref Section, ref sKeyName, ref sValueName, ref vValueSetting, ref IValueType);
+            TheKeyValue = Conversions.ToString(vValueSetting);
         }
         public static int CTL_CODE(int DeviceType, int Func, int Method, int Access)
         {

@@ -1,5 +1,4 @@
 using System;
-using BillQuickCE2009;
 using System.Windows.Forms;
 using System.Data.SqlServerCe;
 using System.Data;
@@ -395,7 +394,7 @@ namespace BillQuickCE2009
                     string RAPIvalue = "2";
                     // Enabled=1
                     // Disabled=2
-                    if (RegistryCE.gf_GetfromRegHKLM(ref regKeyName, ref regItemName, 4, ref RAPIvalue) != "1")
+                    if (RegistryCE.gf_GetfromRegHKLM(ref regKeyName, ref regItemName, RegistryCE.REG_DWORD, ref RAPIvalue) != "1")
                     {
                         blnFlag = true;
                     }
@@ -403,7 +402,7 @@ namespace BillQuickCE2009
 
                     regItemName = "00001005";
                     string TransAuth = "16";
-                    if (RegistryCE.gf_GetfromRegHKLM(ref regKeyName, ref regItemName, 4, ref TransAuth) != "40")
+                    if (RegistryCE.gf_GetfromRegHKLM(ref regKeyName, ref regItemName, RegistryCE.REG_DWORD, ref TransAuth) != "40")
                     {
                         blnFlag = true;
                     }
@@ -420,11 +419,11 @@ namespace BillQuickCE2009
                         if (Result == DialogResult.Yes)
                         {
                             regItemName = "00001001";
-                            string s2 = "1";
-                            RegistryCE.gp_WritetoRegHKLM(ref regKeyName, ref regItemName, ref s2, 4);
+                            string RAPIEnabled = "1";
+                            RegistryCE.gp_WritetoRegHKLM(ref regKeyName, ref regItemName, ref RAPIEnabled, RegistryCE.REG_DWORD);
                             regItemName = "00001005";
-                            string s3 = "40";
-                            RegistryCE.gp_WritetoRegHKLM(ref regKeyName, ref regItemName, ref s3, 4);
+                            string TransAuthValue = "40";
+                            RegistryCE.gp_WritetoRegHKLM(ref regKeyName, ref regItemName, ref TransAuthValue, RegistryCE.REG_DWORD);
                             RegistryCE.ResetPocketPC();
                         }
 

@@ -32,8 +32,6 @@ namespace BillQuickCE2009
         public static bool gp_CreateDatabase()
         {
 
-            bool functionReturnValue = false;
-
             bool blnNewDB = false;
 
             frmSplash f1 = null;
@@ -125,7 +123,7 @@ namespace BillQuickCE2009
 
             // Reached only after an exception, so errors are reported to callers the same way as
             // an existing database.
-            return functionReturnValue;
+            return false;
         }
     }
 }

@@ -10,9 +10,6 @@ namespace BillQuickCE2009
         //Converts a date from MS CE format to a valid SQL date string
         public static string gf_SQLDateValue(DateTime dDate)
         {
-            string functionReturnValue = null;
-
-
             string sDay = dDate.Day.ToString();
             string sMonth = dDate.Month.ToString();
             string sYear = dDate.Year.ToString();
@@ -90,8 +87,7 @@ namespace BillQuickCE2009
             }
 
 
-            functionReturnValue = sDay + " " + sMonthDesc + " " + sYear + " " + sHour + ":" + sMinute + ":" + sSecond + ":000";
-            return functionReturnValue;
+            return sDay + " " + sMonthDesc + " " + sYear + " " + sHour + ":" + sMinute + ":" + sSecond + ":000";
         }
 
 

@@ -85,7 +85,7 @@ namespace BillQuickCE2009
         public static DataTable gf_GetDataTable(string strSQL)
         {
             DataTable functionReturnValue = null;
-            SqlCeDataAdapter adapter = default(SqlCeDataAdapter);
+            SqlCeDataAdapter adapter = null;
 
             try
             {
@@ -117,9 +117,6 @@ namespace BillQuickCE2009
         /// </summary>
         public static string gf_CleanString(string sInput)
         {
-            string functionReturnValue = null;
-
-
             if (sInput != "")
             {
                 sInput = sInput.Trim();
@@ -129,8 +126,7 @@ namespace BillQuickCE2009
             string sClean = sInput.Replace("'", "''");
 
 
-            functionReturnValue = sClean;
-            return functionReturnValue;
+            return sClean;
         }
 
 

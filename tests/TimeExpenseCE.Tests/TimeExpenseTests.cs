@@ -74,13 +74,13 @@ namespace BillQuickCE2009.Tests
         static string ReadHKLM(string name)
         {
             string key = "Security\\Policies\\Policies", missing = "missing";
-            return RegistryCE.gf_GetfromRegHKLM(ref key, ref name, 4, ref missing);
+            return RegistryCE.gf_GetfromRegHKLM(ref key, ref name, RegistryCE.REG_DWORD, ref missing);
         }
 
         static void WriteHKLM(string name, string value)
         {
             string key = "Security\\Policies\\Policies";
-            RegistryCE.gp_WritetoRegHKLM(ref key, ref name, ref value, 4);
+            RegistryCE.gp_WritetoRegHKLM(ref key, ref name, ref value, RegistryCE.REG_DWORD);
         }
 
         [Fact]
@@ -124,10 +124,10 @@ namespace BillQuickCE2009.Tests
             string key = "Software\\TimeExpense", name = "Server", value = "O'Neil 1", fallback = "none";
             RegistryCE.gp_WritetoRegHKCU(ref key, ref name, ref value);
 
-            Assert.Equal("O'Neil 1", RegistryCE.gf_GetfromRegHKCU(ref key, ref name, 1, ref fallback));
+            Assert.Equal("O'Neil 1", RegistryCE.gf_GetfromRegHKCU(ref key, ref name, RegistryCE.REG_SZ, ref fallback));
             string other = "Port", missingKey = "Software\\Nothing";
-            Assert.Equal("none", RegistryCE.gf_GetfromRegHKCU(ref key, ref other, 1, ref fallback));
-            Assert.Equal("none", RegistryCE.gf_GetfromRegHKCU(ref missingKey, ref name, 1, ref fallback));
+            Assert.Equal("none", RegistryCE.gf_GetfromRegHKCU(ref key, ref other, RegistryCE.REG_SZ, ref fallback));
+            Assert.Equal("none", RegistryCE.gf_GetfromRegHKCU(ref missingKey, ref name, RegistryCE.REG_SZ, ref fallback));
         }
 
         [Fact]
